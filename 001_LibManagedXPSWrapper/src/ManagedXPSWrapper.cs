@@ -101,5 +101,14 @@ namespace LibManagedXPSWrapper
     public class ConversionHelper
     {
         public static string TempFilePrefix;
+
+        /// <summary>
+        /// A new path in the system's temporary folder: the prefix, which may be null, a new GUID
+        /// and the extension with its dot. No file is created.
+        /// </summary>
+        public static string GetTemporaryFilePath(string extension, string prefix)
+        {
+            return System.IO.Path.Combine(System.IO.Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N") + extension);
+        }
     }
 }

@@ -329,7 +329,7 @@ namespace XPSFileConverter
 
                         // Fonts shared by several pages appear once per page reader; this check
                         // keeps each resource from being written and registered more than once.
-                        if (fontNames.ContainsKey(resourceKey) == false)
+                        if (fontNames.ContainsKey(resourceKey.ToUpper()) == false)
                         {
                             // We never parsed this font file before.
                             // we deobfusate the file.
