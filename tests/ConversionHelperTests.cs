@@ -1,5 +1,4 @@
 using System.IO;
-using LibManagedXPSWrapper;
 using Xunit;
 
 namespace LibManagedXPSWrapper.Tests

@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Xml.Linq;
-using LibManagedXPSWrapper;
 using Xunit;
 
 namespace LibManagedXPSWrapper.Tests

@@ -26,10 +26,6 @@ namespace LibManagedXPSWrapper
         // Package entry name and the file it is copied from when the document is saved.
         private List<KeyValuePair<string, string>> m_images = new List<KeyValuePair<string, string>>();
 
-        public ManagedNBDoc()
-        {
-        }
-
         public void AddPage(uint page)
         {
             m_pages[page] = new XElement(svg + "svg",
