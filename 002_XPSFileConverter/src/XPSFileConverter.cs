@@ -203,7 +203,10 @@ namespace XPSFileConverter
             XPSFileConverter xpsConverter = new XPSFileConverter(document.GetFixedDocumentSequence(), document.FixedDocumentSequenceReader);
             if (xpsConverter.ConvertToNotebookDocument())
             {
-                xpsConverter.SaveConvertedNotebookFile(NBFile);
+                if (xpsConverter.SaveConvertedNotebookFile(NBFile) == false)
+                {
+                    Console.Error.WriteLine("ERR : Could not write {0}", NBFile);
+                }
             }
             return;
         }
@@ -248,6 +251,12 @@ namespace XPSFileConverter
             fontInfo.isUnderline = false;
 
             System.Windows.Media.SolidColorBrush fontBrush = glyphs.Fill as System.Windows.Media.SolidColorBrush;
+            // As for paths, only a solid fill is converted: a run with no fill or another brush
+            // adds no text object.
+            if (fontBrush == null)
+            {
+                return true;
+            }
             fontInfo.color = new ManagedColor((uint)fontBrush.Color.R, (uint)fontBrush.Color.G, (uint)fontBrush.Color.B);
 
             System.Uri fontUri = new System.Uri(fontFiles[resKey]);
@@ -266,18 +275,21 @@ namespace XPSFileConverter
             System.Windows.Media.Geometry geometry = run.BuildGeometry();
             
             //convert the transformation
+            // The translation is in page units, so it is scaled by the page ratio like the origin.
             System.Windows.Media.Matrix transform = glyphs.RenderTransform.Value;
-            xStart = xStart * transform.M11 + yStart * transform.M12 + transform.OffsetX;
-            yStart = xStart * transform.M12 + yStart * transform.M22 + transform.OffsetY;            
-            xOffset = xOffset * transform.M12 + xOffset * transform.M22 + transform.OffsetY; 
+            double xBefore = xStart;
+            xStart = xBefore * transform.M11 + yStart * transform.M21 + transform.OffsetX * XPSFileConverter.pageRatio;
+            yStart = xBefore * transform.M12 + yStart * transform.M22 + transform.OffsetY * XPSFileConverter.pageRatio;
+            xOffset = xOffset * transform.M22;
 
             // One extra em is added to the geometry width so the notebook text box does not wrap
             // the run.
             double absWidth = geometry.Bounds.Width * XPSFileConverter.pageRatio + fontSize * XPSFileConverter.pageRatio;
             double absHeight = geometry.Bounds.Height * XPSFileConverter.pageRatio;
 
-            absWidth = absWidth * transform.M11 + absHeight * transform.M12 + transform.OffsetX;
-            absHeight = absWidth * transform.M12 + absHeight * transform.M22 + transform.OffsetY; 
+            double widthBefore = absWidth;
+            absWidth = widthBefore * transform.M11 + absHeight * transform.M21;
+            absHeight = widthBefore * transform.M12 + absHeight * transform.M22;
             // The size is recomputed from the unconverted em size so that horizontal scaling in
             // the render transform is included. This replaces the value set earlier.
             fontInfo.fSize = Math.Ceiling(fontSize * transform.M11 * 72/96);
@@ -317,7 +329,6 @@ namespace XPSFileConverter
                 {
                     foreach (System.Windows.Xps.Packaging.XpsFont font in pageReader.Fonts)
                     {
-                        System.IO.Stream fontStream = font.GetStream();
                         String fontResourceName = font.Uri.ToString();
                         int lastPos = fontResourceName.LastIndexOf('/');
                         String longFileName = fontResourceName.Substring(lastPos + 1);
@@ -357,6 +368,7 @@ namespace XPSFileConverter
                             }
 
                             // Read the first 32 bytes of data that was used to obfuscate the file.
+                            System.IO.Stream fontStream = font.GetStream();
                             byte[] deObfusBuffer = new byte[32];
                             fontStream.Read(deObfusBuffer, 0, 32);
 
@@ -397,6 +409,7 @@ namespace XPSFileConverter
                                 // The temporary file path is kept so that ConvertGlyphs can open
                                 // the font as a GlyphTypeface to read its baseline.
                                 fontFiles.Add(resourceKey.ToUpper(), deobfuscatedFontFilePath);
+                                pfc.Dispose();
                             }
                         }
                     }
@@ -473,11 +486,10 @@ namespace XPSFileConverter
             {
                 System.Windows.Media.SolidColorBrush brush = (System.Windows.Media.SolidColorBrush)path.Fill;
                 System.Windows.Media.Geometry data = path.Data;
-                System.Windows.Media.StreamGeometry geo = data as System.Windows.Media.StreamGeometry;
                 // The flattened geometry is made of line segments only, so each segment is read as
                 // a polyline. Each segment becomes its own polygon, starting from the figure's
                 // start point.
-                System.Windows.Media.PathGeometry pathGeo = geo.GetFlattenedPathGeometry();
+                System.Windows.Media.PathGeometry pathGeo = data.GetFlattenedPathGeometry();
                 foreach (System.Windows.Media.PathFigure pathFigure in pathGeo.Figures)
                 {
                     foreach (System.Windows.Media.PathSegment pathSegment in pathFigure.Segments)
@@ -507,8 +519,7 @@ namespace XPSFileConverter
             {
                 System.Windows.Media.SolidColorBrush brush = (System.Windows.Media.SolidColorBrush)path.Stroke;
                 System.Windows.Media.Geometry data = path.Data;
-                System.Windows.Media.StreamGeometry geo = data as System.Windows.Media.StreamGeometry;
-                System.Windows.Media.PathGeometry pathGeo = geo.GetFlattenedPathGeometry();
+                System.Windows.Media.PathGeometry pathGeo = data.GetFlattenedPathGeometry();
                 foreach (System.Windows.Media.PathFigure pathFigure in pathGeo.Figures)
                 {
                     foreach (System.Windows.Media.PathSegment pathSegment in pathFigure.Segments)
