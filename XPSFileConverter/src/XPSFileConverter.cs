@@ -232,8 +232,8 @@ namespace XPSFileConverter
 
             String resourceName = glyphs.FontUri.ToString();
             int startpoint = resourceName.LastIndexOf('/') + 1;
-            int endpoint = resourceName.LastIndexOf('.') - startpoint;
-            String resKey = resourceName.Substring(startpoint, endpoint).ToUpper();
+            int keyLength = resourceName.LastIndexOf('.') - startpoint;
+            String resKey = resourceName.Substring(startpoint, keyLength).ToUpper();
 
             ManagedFontInfo fontInfo = new ManagedFontInfo();
             fontInfo.fontName = XPSFontHelper.GetDeobfuscatedFontName(resKey, converter);
@@ -260,7 +260,7 @@ namespace XPSFileConverter
             fontInfo.color = new ManagedColor((uint)fontBrush.Color.R, (uint)fontBrush.Color.G, (uint)fontBrush.Color.B);
 
             System.Uri fontUri = new System.Uri(fontFiles[resKey]);
-            System.Windows.Media.GlyphTypeface glyphs2 = new System.Windows.Media.GlyphTypeface(fontUri);            
+            System.Windows.Media.GlyphTypeface glyphTypeface = new System.Windows.Media.GlyphTypeface(fontUri);            
             double fontSize = fontInfo.fSize;
             // Convert the font size from pixels to points.
             fontInfo.fSize = Math.Ceiling((fontInfo.fSize*72/96));
@@ -270,7 +270,7 @@ namespace XPSFileConverter
             // The baseline is a fraction of the em size. Multiplying by the em size and the page
             // ratio gives the distance from the top of the text box to the glyph origin, which is
             // subtracted from yStart when the text is added.
-            double xOffset = glyphs2.Baseline * fontSize * XPSFileConverter.pageRatio;
+            double baselineOffset = glyphTypeface.Baseline * fontSize * XPSFileConverter.pageRatio;
             System.Windows.Media.GlyphRun run = glyphs.ToGlyphRun();
             System.Windows.Media.Geometry geometry = run.BuildGeometry();
             
@@ -280,7 +280,7 @@ namespace XPSFileConverter
             double xBefore = xStart;
             xStart = xBefore * transform.M11 + yStart * transform.M21 + transform.OffsetX * XPSFileConverter.pageRatio;
             yStart = xBefore * transform.M12 + yStart * transform.M22 + transform.OffsetY * XPSFileConverter.pageRatio;
-            xOffset = xOffset * transform.M22;
+            baselineOffset = baselineOffset * transform.M22;
 
             // One extra em is added to the geometry width so the notebook text box does not wrap
             // the run.
@@ -293,7 +293,7 @@ namespace XPSFileConverter
             // The size is recomputed from the unconverted em size so that horizontal scaling in
             // the render transform is included. This replaces the value set earlier.
             fontInfo.fSize = Math.Ceiling(fontSize * transform.M11 * 72/96);
-            nbDocument.AddText(glyphs.UnicodeString, fontInfo, xStart, yStart - xOffset, absWidth, absHeight, false, pageNum);
+            nbDocument.AddText(glyphs.UnicodeString, fontInfo, xStart, yStart - baselineOffset, absWidth, absHeight, false, pageNum);
             return true;
         }
     }
