@@ -257,7 +257,7 @@ namespace XPSFileConverter
             {
                 return true;
             }
-            fontInfo.color = new ManagedColor((uint)fontBrush.Color.R, (uint)fontBrush.Color.G, (uint)fontBrush.Color.B);
+            fontInfo.color = new ManagedColor(fontBrush.Color.R, fontBrush.Color.G, fontBrush.Color.B);
 
             System.Uri fontUri = new System.Uri(fontFiles[resKey]);
             System.Windows.Media.GlyphTypeface glyphTypeface = new System.Windows.Media.GlyphTypeface(fontUri);            
@@ -438,8 +438,7 @@ namespace XPSFileConverter
                 System.Windows.Rect pathSize = path.Data.Bounds;
 
                 // Compute the rectangle that we want to retrieve from the source image.
-                System.Windows.Rect vbRect = bgImage.Viewbox;
-                System.Windows.Int32Rect cropRect = new System.Windows.Int32Rect((int)vbRect.Left, (int)bgImage.Viewbox.Top,
+                System.Windows.Int32Rect cropRect = new System.Windows.Int32Rect((int)bgImage.Viewbox.Left, (int)bgImage.Viewbox.Top,
 
                                                            (int)bgImage.Viewbox.Width, (int)bgImage.Viewbox.Height);
                 // Only create cropped bitmap if it is really cropped.
@@ -450,7 +449,7 @@ namespace XPSFileConverter
                 // The image size is floored so that a viewbox given in whole pixels can compare
                 // equal to it.
                 System.Windows.Rect imageSpace = new System.Windows.Rect(0, 0, Math.Floor(imageSource.Width), Math.Floor(imageSource.Height));
-                System.Windows.Rect cropSpace = new System.Windows.Rect((Int32)cropRect.X, (Int32)cropRect.Y, (Int32)cropRect.Width, (Int32)cropRect.Height);
+                System.Windows.Rect cropSpace = new System.Windows.Rect(cropRect.X, cropRect.Y, cropRect.Width, cropRect.Height);
 
                 System.Windows.Media.Imaging.WriteableBitmap temp = null;
 
@@ -485,11 +484,10 @@ namespace XPSFileConverter
             else if (typeSolidColorBrush.IsInstanceOfType(path.Fill))
             {
                 System.Windows.Media.SolidColorBrush brush = (System.Windows.Media.SolidColorBrush)path.Fill;
-                System.Windows.Media.Geometry data = path.Data;
                 // The flattened geometry is made of line segments only, so each segment is read as
                 // a polyline. Each segment becomes its own polygon, starting from the figure's
                 // start point.
-                System.Windows.Media.PathGeometry pathGeo = data.GetFlattenedPathGeometry();
+                System.Windows.Media.PathGeometry pathGeo = path.Data.GetFlattenedPathGeometry();
                 foreach (System.Windows.Media.PathFigure pathFigure in pathGeo.Figures)
                 {
                     foreach (System.Windows.Media.PathSegment pathSegment in pathFigure.Segments)
@@ -518,8 +516,7 @@ namespace XPSFileConverter
             else if (typeSolidColorBrush.IsInstanceOfType(path.Stroke))
             {
                 System.Windows.Media.SolidColorBrush brush = (System.Windows.Media.SolidColorBrush)path.Stroke;
-                System.Windows.Media.Geometry data = path.Data;
-                System.Windows.Media.PathGeometry pathGeo = data.GetFlattenedPathGeometry();
+                System.Windows.Media.PathGeometry pathGeo = path.Data.GetFlattenedPathGeometry();
                 foreach (System.Windows.Media.PathFigure pathFigure in pathGeo.Figures)
                 {
                     foreach (System.Windows.Media.PathSegment pathSegment in pathFigure.Segments)
