@@ -370,7 +370,7 @@ namespace XPSFileConverter
                             // Read the first 32 bytes of data that was used to obfuscate the file.
                             System.IO.Stream fontStream = font.GetStream();
                             byte[] deObfusBuffer = new byte[32];
-                            fontStream.Read(deObfusBuffer, 0, 32);
+                            fontStream.Read(deObfusBuffer, 0, deObfusBuffer.Length);
 
                             // deobfuscate the first 32 bytes of the file.
                             for (int i = 0; i < deObfusBuffer.Length; ++i)
@@ -385,12 +385,12 @@ namespace XPSFileConverter
 
                             // Write deobfuscated font to temporary destination
                             System.IO.Stream fileStream = new System.IO.FileStream(deobfuscatedFontFilePath, System.IO.FileMode.CreateNew);
-                            fileStream.Write(deObfusBuffer, 0, 32);
+                            fileStream.Write(deObfusBuffer, 0, deObfusBuffer.Length);
 
                             // read and write the rest of the file.
                             byte[] buffer = new byte[4096 + 32 + 4];
                             int read = 0;
-                            while ((read = fontStream.Read(buffer, 0, 4096 + 32 + 4)) > 0)
+                            while ((read = fontStream.Read(buffer, 0, buffer.Length)) > 0)
                             {
                                 fileStream.Write(buffer, 0, read);
                             }
