@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace LibManagedXPSWrapper
 {
@@ -60,10 +59,7 @@ namespace LibManagedXPSWrapper
 
         public ManagedColor color;
 
-        /// <summary>
-        /// U1 marks each flag as a one-byte boolean for the native side.
-        /// </summary>
-        public ManagedFontInfo(string name, double size, [MarshalAs(UnmanagedType.U1)] bool bold, [MarshalAs(UnmanagedType.U1)] bool italic, [MarshalAs(UnmanagedType.U1)] bool underline, ManagedColor c)
+        public ManagedFontInfo(string name, double size, bool bold, bool italic, bool underline, ManagedColor c)
         {
             fontName = name;
             fSize = size;
